@@ -299,8 +299,9 @@ namespace syslog_server
                     totalFixedWidth += Grid.Columns[i].ActualWidth;
                 }
                 // The last column gets the remaining width; 30 pixels are left for the vertical
-                // scrollbar and borders. With a very narrow list this can go negative.
-                Grid.Columns[Grid.Columns.Count - 1].Width = lstMessages.ActualWidth - totalFixedWidth - 30;
+                // scrollbar and borders. With a very narrow list it stays at 0, since a negative
+                // width is refused.
+                Grid.Columns[Grid.Columns.Count - 1].Width = Math.Max(0, lstMessages.ActualWidth - totalFixedWidth - 30);
             }
         }
 
@@ -416,9 +417,9 @@ namespace syslog_server
                     string stringData = Encoding.ASCII.GetString(byteData, 0, RecvMessageCount).Trim();
                     // The pattern keeps text after the PRI only when a "<digits>" header leads the
                     // datagram; otherwise the whole trimmed text stays the message and severity
-                    // and facility stay Unknown. \z anchors at the true end so multi-line payloads
-                    // are captured whole.
-                    Match m = (new Regex(@"^<([0-9]+)>(.*)\z", RegexOptions.Multiline | RegexOptions.IgnoreCase)).Match(stringData);
+                    // and facility stay Unknown. Singleline lets . cross newlines and \z anchors at
+                    // the true end, so multi-line payloads are captured whole.
+                    Match m = (new Regex(@"^<([0-9]+)>(.*)\z", RegexOptions.Singleline | RegexOptions.IgnoreCase)).Match(stringData);
                     if (m.Success)
                     {
                         int headerCode;
