@@ -39,7 +39,7 @@ namespace syslog_server
         public void LogMessage(string message, DateTime time)
         {
             if (LogFile == null || time.Date != LogFileDate) OpenLogFile(time);
-            LogFile.WriteLine(String.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1}", time, message));
+            LogFile.WriteLine("{0:yyyy-MM-dd HH:mm:ss.fff} {1}", time, message);
         }
 
         public void CloseLogFile()
