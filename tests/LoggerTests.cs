@@ -46,7 +46,6 @@ public class LoggerTests : IDisposable
         restarted.OpenLogFile(day);
         restarted.LogMessage("third", day);
         restarted.CloseLogFile();
-        Assert.Equal(3, ReadLog("syslog_2026-03-14.log").Length);
-        Assert.Equal("2026-03-14 09:26:53.589 third", ReadLog("syslog_2026-03-14.log")[2]);
+        Assert.Equal(new[] { "2026-03-14 09:26:53.589 [127.0.0.1:514, Notice] first", "2026-03-14 09:26:54.589 second", "2026-03-14 09:26:53.589 third" }, ReadLog("syslog_2026-03-14.log"));
     }
 }
