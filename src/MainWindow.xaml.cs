@@ -362,12 +362,15 @@ namespace syslog_server
                 {
                     MessageBox.Show("Cannot create UDP socket [#" + se.ErrorCode.ToString() + "]: " + se.Message);
                 }
-                // A null serverSocket is how the rest of the window knows the server is stopped.
+                // A null serverSocket is how the rest of the window knows the server is stopped;
+                // a socket created before the failure is closed first.
+                if (serverSocket != null) serverSocket.Close();
                 serverSocket = null;
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Cannot create UDP socket [" + ex.GetType().ToString() + "]" + ex.Message);
+                if (serverSocket != null) serverSocket.Close();
                 serverSocket = null;
             }
         }
@@ -449,6 +452,13 @@ namespace syslog_server
                 EndPoint ep = ipeSender;
                 serverSocket.BeginReceiveFrom(this.byteData, 0, this.byteData.Length, SocketFlags.None, ref ep, new AsyncCallback(this.OnReceiveData), ep);
             }
+            catch (SocketException)
+            {
+                // A datagram longer than the buffer, or a reset from a peer, fails this receive
+                // alone: the server goes on receiving unless it has been stopped.
+                EndPoint ep = ipeSender;
+                if (serverSocket != null) serverSocket.BeginReceiveFrom(this.byteData, 0, this.byteData.Length, SocketFlags.None, ref ep, new AsyncCallback(this.OnReceiveData), ep);
+            }
             catch
             {
             }
@@ -477,8 +487,9 @@ namespace syslog_server
             }
 
             // A new balloon is only shown when none is open, so a burst of messages does not
-            // replace the visible alert with each arrival.
-            if (NotifyIcon != null && !NotifyIconBalloonOpen && AlertOnNewMessage)
+            // replace the visible alert with each arrival, and only for a message with text, since
+            // a balloon refuses empty text.
+            if (NotifyIcon != null && !NotifyIconBalloonOpen && AlertOnNewMessage && !String.IsNullOrEmpty(NewMessage.Message))
             {
                 NotifyIcon.BalloonTipText = NewMessage.Message;
                 NotifyIcon.BalloonTipTitle = String.Format("{0}, {1}", NewMessage.IP, NewMessage.Type);
