@@ -132,7 +132,7 @@ namespace syslog_server
             ShowMaximized = 3,
             /// <summary>
             /// Displays a window in its most recent size and position. This value 
-            /// is similar to <see cref="Win32.ShowWindowCommand.Normal"/>, except 
+            /// is similar to <see cref="ShowWindowCommands.Normal"/>, except 
             /// the window is not actived.
             /// </summary>
             ShowNoActivate = 4,
@@ -150,14 +150,14 @@ namespace syslog_server
 
             /// <summary>
             /// Displays the window as a minimized window. This value is similar to
-            /// <see cref="Win32.ShowWindowCommand.ShowMinimized"/>, except the 
+            /// <see cref="ShowWindowCommands.ShowMinimized"/>, except the 
             /// window is not activated.
             /// </summary>
             ShowMinNoActive = 7,
 
             /// <summary>
             /// Displays the window in its current size and position. This value is 
-            /// similar to <see cref="Win32.ShowWindowCommand.Show"/>, except the 
+            /// similar to <see cref="ShowWindowCommands.Show"/>, except the 
             /// window is not activated.
             /// </summary>
             ShowNA = 8,
@@ -214,8 +214,7 @@ namespace syslog_server
             }
             // Drops only the trailing newline. At least one entry was appended, so the length
             // never goes negative. Two exceptions A and B give "A", newline, "B".
-            int newSize = (sb.Length - Environment.NewLine.Length);
-            sb.Remove(newSize, Environment.NewLine.Length);
+            sb.Remove(sb.Length - Environment.NewLine.Length, Environment.NewLine.Length);
             return sb.ToString();
         }
 
