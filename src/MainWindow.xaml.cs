@@ -338,23 +338,19 @@ namespace syslog_server
             try
             {
                 serverSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                IPEndPoint ipeServer = new IPEndPoint(IPAddress.Any, SysLogPort);
-                EndPoint epServer = (EndPoint)ipeServer;
-                serverSocket.Bind(epServer);
+                serverSocket.Bind(new IPEndPoint(IPAddress.Any, SysLogPort));
 
                 // Any-address placeholder; the receive call replaces it with each datagram's
                 // source.
                 ipeSender = new IPEndPoint(IPAddress.Any, 0);
-                EndPoint epSender = (EndPoint)ipeSender;
+                EndPoint epSender = ipeSender;
                 serverSocket.BeginReceiveFrom(this.byteData, 0, this.byteData.Length, SocketFlags.None, ref epSender, new AsyncCallback(this.OnReceiveData), epSender);
 
                 UpdateStatus();
             }
             catch (SocketException se)
             {
-                // 10048 is the Winsock "address already in use" code, raised when port 514 is
-                // already bound.
-                if (se.ErrorCode == 10048) // Another server is already running on the same port
+                if (se.SocketErrorCode == SocketError.AddressAlreadyInUse) // Another server is already running on the same port
                 {
                     MessageBox.Show(String.Format("There is already another server running on UDP port {0}! Please verify that the port is available and restart the SysLog application.", SysLogPort));
                 }
@@ -400,12 +396,8 @@ namespace syslog_server
         {
             try
             {
-                IPEndPoint senderEP;
-                EndPoint remoteEP;
-
                 // Get the data
-                senderEP = new IPEndPoint(IPAddress.Any, 0);
-                remoteEP = (EndPoint)senderEP;
+                EndPoint remoteEP = new IPEndPoint(IPAddress.Any, 0);
                 // remoteEP is filled with the sender's address and port, which becomes the Source
                 // column text.
                 int RecvMessageCount = serverSocket.EndReceiveFrom(iar, ref remoteEP);
