@@ -289,19 +289,19 @@ namespace syslog_server
             // This is only to be consistent with a bug in Microsoft .NET Framework,
             // which keeps the last column in a fixed width.
 
-            GridView Grid = lstMessages.View as GridView;
-            if (Grid != null)
+            GridView MessagesGridView = lstMessages.View as GridView;
+            if (MessagesGridView != null)
             {
                 double totalFixedWidth = 0; // account for all columns except the last one
                 // Every column except the last counts as fixed width.
-                for (int i = 0; i < Grid.Columns.Count - 1; i++)
+                for (int i = 0; i < MessagesGridView.Columns.Count - 1; i++)
                 {
-                    totalFixedWidth += Grid.Columns[i].ActualWidth;
+                    totalFixedWidth += MessagesGridView.Columns[i].ActualWidth;
                 }
                 // The last column gets the remaining width; 30 pixels are left for the vertical
                 // scrollbar and borders. With a very narrow list it stays at 0, since a negative
                 // width is refused.
-                Grid.Columns[Grid.Columns.Count - 1].Width = Math.Max(0, lstMessages.ActualWidth - totalFixedWidth - 30);
+                MessagesGridView.Columns[MessagesGridView.Columns.Count - 1].Width = Math.Max(0, lstMessages.ActualWidth - totalFixedWidth - 30);
             }
         }
 
@@ -400,16 +400,16 @@ namespace syslog_server
                 EndPoint remoteEP = new IPEndPoint(IPAddress.Any, 0);
                 // remoteEP is filled with the sender's address and port, which becomes the Source
                 // column text.
-                int RecvMessageCount = serverSocket.EndReceiveFrom(iar, ref remoteEP);
+                int ReceivedByteCount = serverSocket.EndReceiveFrom(iar, ref remoteEP);
                 
                 // Check if we have received anything.
-                if (RecvMessageCount > 0)
+                if (ReceivedByteCount > 0)
                 {
                     MessageEntryType messageType = MessageEntryType.Unknown;
                     MessageEntryFacility messageFacility = MessageEntryFacility.Unknown;
 
                     // Convert the first message byte array into a string.
-                    string stringData = Encoding.ASCII.GetString(byteData, 0, RecvMessageCount).Trim();
+                    string stringData = Encoding.ASCII.GetString(byteData, 0, ReceivedByteCount).Trim();
                     // The pattern keeps text after the PRI only when a "<digits>" header leads the
                     // datagram; otherwise the whole trimmed text stays the message and severity
                     // and facility stay Unknown. Singleline lets . cross newlines and \z anchors at
@@ -531,7 +531,7 @@ namespace syslog_server
 
         private void UpdateStatus()
         {
-            // Show the application status and update the system tray balloon tip.
+            // Show the application status and update the system tray tooltip.
 
             if (statusBar.Items.Count == 2)
             {
@@ -568,10 +568,10 @@ namespace syslog_server
                         statusBarMessages.Content = "Messages: " + String.Join(", ", (string[])DisplayMessages.ToArray(typeof(string)));
                         if (NotifyIcon != null)
                         {
-                            string BalloonTipString = String.Format("SysLog Server{1}{1}Message count: {0}", String.Join(", ", (string[])DisplayMessages.ToArray(typeof(string))), Environment.NewLine);
+                            string ToolTipString = String.Format("SysLog Server{1}{1}Message count: {0}", String.Join(", ", (string[])DisplayMessages.ToArray(typeof(string))), Environment.NewLine);
                             // The tray tooltip text is truncated to 60 characters because
                             // NotifyIcon rejects longer text.
-                            NotifyIcon.Text = BalloonTipString.Substring(0, BalloonTipString.Length > 60 ? 60 : BalloonTipString.Length);
+                            NotifyIcon.Text = ToolTipString.Substring(0, ToolTipString.Length > 60 ? 60 : ToolTipString.Length);
                         }
                     }
                     else
