@@ -293,7 +293,6 @@ namespace syslog_server
             if (MessagesGridView != null)
             {
                 double totalFixedWidth = 0; // account for all columns except the last one
-                // Every column except the last counts as fixed width.
                 for (int i = 0; i < MessagesGridView.Columns.Count - 1; i++)
                 {
                     totalFixedWidth += MessagesGridView.Columns[i].ActualWidth;
