@@ -359,14 +359,12 @@ namespace syslog_server
                 }
                 // A null serverSocket is how the rest of the window knows the server is stopped;
                 // a socket created before the failure is closed first.
-                if (serverSocket != null) serverSocket.Close();
-                serverSocket = null;
+                if (serverSocket != null) StopUDPServer();
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Cannot create UDP socket [" + ex.GetType().ToString() + "]" + ex.Message);
-                if (serverSocket != null) serverSocket.Close();
-                serverSocket = null;
+                if (serverSocket != null) StopUDPServer();
             }
         }
 
